@@ -226,6 +226,8 @@ namespace ZalroTec
                 
             }
 
+            AddXDataToElement(ref elm);
+
             try
             {
                 g_ActiveModelRef.AddElement(elm);

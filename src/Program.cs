@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using MicroStationDGN;
+using Application = System.Windows.Forms.Application;
 
 namespace ZalroTec
 {
@@ -225,9 +226,10 @@ namespace ZalroTec
         /// <summary>
         /// Any exception, including one from the drawing of a single file, ends the whole batch
         /// with the same start-up error message. In that case KillUstn is not called from here and
-        /// is left to application exit.
+        /// is left to application exit. The window hands in its BackgroundWorker, to which each
+        /// drawing reports its progress; the console passes null.
         /// </summary>
-        private static void ProcessFiles(ArrayList alFiles, string sSeedFile, string sCellLibrary, string sOutputFolder)
+        public static void ProcessFiles(ArrayList alFiles, string sSeedFile, string sCellLibrary, string sOutputFolder, System.ComponentModel.BackgroundWorker bgw)
         {
             try
             {
@@ -269,7 +271,7 @@ namespace ZalroTec
                         // This blocks a console run until someone answers it.
                         if (!System.IO.File.Exists(sOutputFile) || GetBooleanSetting("AlwaysOverwrite") || MessageBox.Show(string.Format("'{0}' exists.  Overwrite?", sOutputFile), "Uplift Plot", MessageBoxButtons.YesNo) == DialogResult.Yes)
                         {
-                            DrawingRoutines.MakeDrawing(sFile, sSeedFile, sCellLibrary, alILIData, sOutputFile, null);
+                            DrawingRoutines.MakeDrawing(sFile, sSeedFile, sCellLibrary, alILIData, sOutputFile, bgw);
                         }
                     }
                 }
@@ -282,8 +284,20 @@ namespace ZalroTec
             }
         }
 
+        /// <summary>
+        /// Appends the message, with the date and time, to ZalroTec.log beside the executable. A
+        /// log that can't be written is skipped.
+        /// </summary>
         public static void WriteLog(string sMessage)
         {
+            try
+            {
+                System.IO.File.AppendAllText(System.IO.Path.ChangeExtension(Application.ExecutablePath, ".log"),
+                    string.Format("{0:yyyy-MM-dd HH:mm:ss} {1}{2}", DateTime.Now, sMessage, Environment.NewLine));
+            }
+            catch
+            {
+            }
         }
 
         /// <summary>
@@ -300,6 +314,65 @@ namespace ZalroTec
                 Console.WriteLine(sMessage);
             }
             WriteLog(sMessage);
+        }
+
+        /// <summary>
+        /// Checks that the seed file and cell library exist, then gathers the data files: every
+        /// match of a wildcard, or the one file. What is missing is reported, and the list is then
+        /// empty. The console and the window both start a batch through it.
+        /// </summary>
+        public static ArrayList GetDataFiles(string sDataFile, string sSeedFile, string sCellLibrary)
+        {
+            ArrayList alFiles = new ArrayList();
+            // check to make sure we have all the files we need
+            if (System.IO.File.Exists(sSeedFile) && System.IO.File.Exists(sCellLibrary))
+            {
+                // are we calling the console version directly (as opposed to following the macros proc) 
+                if (sDataFile.Contains("*"))
+                {
+                    // wildcard
+                    string sDataFolder = System.IO.Path.GetDirectoryName(sDataFile);
+                    if (string.IsNullOrEmpty(sDataFolder))
+                    {
+                        sDataFolder = ".";
+                    }
+                    string[] sFiles = System.IO.Directory.GetFiles(sDataFolder, System.IO.Path.GetFileName(sDataFile));
+                    foreach (string sFile in sFiles)
+                    {
+                        alFiles.Add(sFile);
+                    }
+                }
+                else if (System.IO.File.Exists(sDataFile))
+                {
+                    alFiles.Add(sDataFile);
+                }
+
+                // A wildcard with no matches and a missing single file get different messages,
+                // so the user can tell the two cases apart.
+                if (alFiles.Count == 0)
+                {
+                    if (sDataFile.Contains("*"))
+                    {
+                        UpdateOutput(string.Format("No files found matching '{0}'", sDataFile));
+                    }
+                    else
+                    {
+                        UpdateOutput(string.Format("Data file '{0}' not found", sDataFile));
+                    }
+                }
+            }
+            else
+            {
+                if (!System.IO.File.Exists(sSeedFile))
+                {
+                    UpdateOutput(string.Format("Seed file '{0}' not found", sSeedFile));
+                }
+                if (!System.IO.File.Exists(sCellLibrary))
+                {
+                    UpdateOutput(string.Format("Cell library '{0}' not found", sCellLibrary));
+                }
+            }
+            return alFiles;
         }
 
         private static void ConsoleMain(string[] sArgs)
@@ -336,58 +409,10 @@ namespace ZalroTec
             // check to see if we have everything we need
             if (!string.IsNullOrEmpty(sDataFile) && !string.IsNullOrEmpty(sSeedFile) && !string.IsNullOrEmpty(sCellLibrary))
             {
-                // check to make sure we have all the files we need
-                if (System.IO.File.Exists(sSeedFile) && System.IO.File.Exists(sCellLibrary))
+                ArrayList alFiles = GetDataFiles(sDataFile, sSeedFile, sCellLibrary);
+                if (alFiles.Count > 0)
                 {
-                    ArrayList alFiles = new ArrayList();
-                    // are we calling the console version directly (as opposed to following the macros proc) 
-                    if (sDataFile.Contains("*"))
-                    {
-                        // wildcard
-                        string sDataFolder = System.IO.Path.GetDirectoryName(sDataFile);
-                        if (string.IsNullOrEmpty(sDataFolder))
-                        {
-                            sDataFolder = ".";
-                        }
-                        string[] sFiles = System.IO.Directory.GetFiles(sDataFolder, System.IO.Path.GetFileName(sDataFile));
-                        foreach (string sFile in sFiles)
-                        {
-                            alFiles.Add(sFile);
-                        }
-                    }
-                    else if (System.IO.File.Exists(sDataFile))
-                    {
-                        alFiles.Add(sDataFile);
-                    }
-
-                    // A wildcard with no matches and a missing single file get different messages,
-                    // so the user can tell the two cases apart.
-                    if (alFiles.Count == 0)
-                    {
-                        if (sDataFile.Contains("*"))
-                        {
-                            Console.WriteLine(string.Format("No files found matching '{0}'", sDataFile));
-                        }
-                        else
-                        {
-                            Console.WriteLine(string.Format("Data file '{0}' not found", sDataFile));
-                        }
-                        return;
-                    }
-
-                    ProcessFiles(alFiles, sSeedFile, sCellLibrary, sOutputFolder);
-                }
-                else
-                {
-                    if (!System.IO.File.Exists(sSeedFile))
-                    {
-                        Console.WriteLine(string.Format("Seed file '{0}' not found", sSeedFile));
-                    }
-                    if (!System.IO.File.Exists(sCellLibrary))
-                    {
-                        Console.WriteLine(string.Format("Cell library '{0}' not found", sCellLibrary));
-                    }
-                    return;
+                    ProcessFiles(alFiles, sSeedFile, sCellLibrary, sOutputFolder, null);
                 }
             }
             else
