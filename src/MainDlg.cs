@@ -64,7 +64,6 @@ namespace ZalroTec
 
         private void bgwProcess_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            prgProgress.Value = prgProgress.Maximum;
             btnProcess.Enabled = true;
         }
     }

@@ -19,7 +19,7 @@ namespace ZalroTec.Tests
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             ZalroTecRun run = new ZalroTecRun();
             string sDataFile = run.Write("plot.dat", WildcardRun.Plot);
-            var fiThisForm = typeof(MainDlg).Assembly.GetType("ZalroTec.Program").GetField("ThisForm");
+            System.Reflection.FieldInfo fiThisForm = typeof(MainDlg).Assembly.GetType("ZalroTec.Program").GetField("ThisForm");
             using (MainDlg dlg = new MainDlg())
             {
                 fiThisForm.SetValue(null, dlg);
@@ -36,6 +36,7 @@ namespace ZalroTec.Tests
                     string sDrawing = Path.Combine(run.Folder, "plot.dgn");
                     Assert.Contains("Wrote file " + sDrawing, lstOutput.Items.Cast<string>());
                     Assert.True(File.Exists(sDrawing));
+                    Assert.True(((ProgressBar)dlg.Controls["prgProgress"]).Value > 0);
 
                     lstOutput.Items.Clear();
                     dlg.Controls["txtSeedFile"].Text = Path.Combine(run.Folder, "none.dgn");
