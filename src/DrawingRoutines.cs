@@ -27,6 +27,13 @@ namespace ZalroTec
 
         private static int g_iLastPen = 0;
 
+        // The level, weight and record of the last queued line point, which the line keeps when
+        // a later record's Move flushes it.
+        private static int g_iLineLevel = 0;
+        private static int g_iLineWeight = 0;
+        private static int g_iLineRecord = 0;
+        private static string g_sLineOperation = string.Empty;
+
         private static string[] g_sArrayLetters = new string[] { "NotUsed", "A", "B", "C", "D", "E", "F", "G", "H", "I",
             "J", "K", "L", "M", "N", "O", "P", "Q", "R", "S", "T", "U", "V", "W", "X", "Y", "Z", "ERR" };
 
@@ -202,8 +209,8 @@ namespace ZalroTec
             }
 
             Point3d ptOriginal = new Point3d();
-            ptOriginal.X = g_dOriginX;
-            ptOriginal.Y = g_dOriginY;
+            ptOriginal.X = 0;
+            ptOriginal.Y = 0;
             ptOriginal.Z = 0;
 
             //UM to sub units
@@ -212,8 +219,8 @@ namespace ZalroTec
             Matrix3d matScale = Program.MSApp.Matrix3dFromScale(UORsPerSubUnit);
 
             Transform3d trans = Program.MSApp.Transform3dFromMatrix3dPoint3d(ref matUnit, ref ptOriginal);
-            // The combined transform scales about the model origin and then shifts by the current
-            // drawing origin.
+            // The combined transform scales about the model origin. The points already hold the
+            // current drawing origin, so it adds no shift.
             Transform3d tfm = Program.MSApp.Transform3dFromTransform3dTimesMatrix3d(ref trans, ref matScale);
             // A failed transform or add is swallowed, so the element is silently missing from the
             // model.
@@ -285,6 +292,14 @@ namespace ZalroTec
         {
             if (g_linePtArray.Count > 1)
             {
+                int iLevel = LEVEL;
+                int iWeight = WEIGHT;
+                int iRecord = g_iCurrentRecord;
+                string sOperation = g_sCurrentOperation;
+                LEVEL = g_iLineLevel;
+                WEIGHT = g_iLineWeight;
+                g_iCurrentRecord = g_iLineRecord;
+                g_sCurrentOperation = g_sLineOperation;
                 // Create a MicroStation Line Element containing  our accumulated points.
                 //Add element to model in active model reference
                 Array vPtArray = g_linePtArray.ToArray();
@@ -304,8 +319,10 @@ namespace ZalroTec
                     lineElm.LineStyle = Program.MSApp.ActiveDesignFile.LineStyles[1];
                 }
                 DrawingRoutines.WriteElement((Element)lineElm);
-
-
+                LEVEL = iLevel;
+                WEIGHT = iWeight;
+                g_iCurrentRecord = iRecord;
+                g_sCurrentOperation = sOperation;
             }
         }
 
@@ -313,8 +330,8 @@ namespace ZalroTec
         /// Pen codes follow PenOp. Move (3) flushes the queued points as one line element and
         /// starts a new one. Draw (2 or 25) only queues a point. -2 and -3 shift the drawing
         /// origin. Any other code is ignored. Nothing drawn reaches the model until the next Move,
-        /// so LEVEL, WEIGHT and COLOR are read when that Move happens, not when the points were
-        /// queued.
+        /// but the line keeps the LEVEL, WEIGHT and record of its last queued point; COLOR is read
+        /// when that Move happens.
         /// </summary>
         private static void WriteLineOrMove(double dX, double dY, int iPen)
         {
@@ -355,6 +372,10 @@ namespace ZalroTec
                             // Only the pen of the last queued point decides whether the whole line
                             // is dashed or solid when it is flushed.
                             g_iLastPen = iPen;
+                            g_iLineLevel = LEVEL;
+                            g_iLineWeight = WEIGHT;
+                            g_iLineRecord = g_iCurrentRecord;
+                            g_sLineOperation = g_sCurrentOperation;
                             g_linePtArray.Add(pt);
                             break;
                         }
@@ -382,7 +403,7 @@ namespace ZalroTec
             Point3d ptOrg = PointXY(dX + g_dOriginX, dY + g_dOriginY);
 
 
-            Matrix3d matRot = RotationMatrix(dRotation);
+            Matrix3d matRot = RotationMatrix(dRotation * Math.PI / 180);
             Point3d ptScale = PointXYZ(dHeight, dHeight, 1);
             MicroStationDGN.CellElement olecell;
             try
@@ -501,7 +522,8 @@ namespace ZalroTec
             }
             catch (Exception ex)
             {
-
+                System.Console.WriteLine(ex.Message);
+                System.Console.WriteLine(ex.StackTrace);
             }
         }
 
@@ -549,7 +571,8 @@ namespace ZalroTec
             }
             catch (Exception ex)
             {
-
+                System.Console.WriteLine(ex.Message);
+                System.Console.WriteLine(ex.StackTrace);
             }
         }
 
@@ -594,17 +617,16 @@ namespace ZalroTec
                 else
                     iEnd = 0;
 
-                // When both ends share an X, the angle is fixed at π/2 no matter which end is
-                // higher.
+                // When both ends share an X, the angle is π/2 at the higher end and -π/2 at the
+                // lower one.
                 if (dX[iStart] == dX[iEnd])
-                    rAngle[iCtr] = Math.PI / 2;
+                    rAngle[iCtr] = dY[iStart] >= dY[iEnd] ? Math.PI / 2 : -Math.PI / 2;
                 else
                     rAngle[iCtr] = Math.Atan2(dY[iStart] - dY[iEnd], dX[iStart] - dX[iEnd]);
 
                 rAngle2[iCtr] = rAngle[iCtr] + Math.PI;
                 // Converted to degrees and turned 90° because the cell is defined pointing along
-                // Y. WriteArrowheadCell passes the value straight to RotationMatrix, which expects
-                // radians.
+                // Y. WriteArrowheadCell turns the degrees back into radians for RotationMatrix.
                 rAngle3[iCtr] = (rAngle[iCtr] - Math.PI / 2) * 180 / Math.PI;
                 dOffsetY[iCtr] = 0.5 * dX[2] * Math.Sin(rAngle2[iCtr]);
                 dOffsetX[iCtr] = 0.5 * dX[2] * Math.Cos(rAngle2[iCtr]);
@@ -1037,7 +1059,7 @@ namespace ZalroTec
                     {
                         strSoilType = "ML";
                     }
-                    else if (rLiquidLimit > 25 && rLiquidLimit <= 31)
+                    else if (rLiquidLimit >= 25 && rLiquidLimit <= 31)
                     {
                         strSoilType = "SM";
                     }
@@ -1219,7 +1241,7 @@ namespace ZalroTec
                     {
                         strSoilType = "SL";
                     }
-                    else if (rSoilValue > 110 && rLiquidLimit > 36)
+                    else if (rSoilValue >= 110 && rLiquidLimit > 36)
                     {
                         strSoilType = "RIPRAP";
                     }
@@ -1388,9 +1410,9 @@ namespace ZalroTec
     #region Public Subroutines
 
     /// <summary>
-    /// Draws a property tag for every SoilPropertiesInStrata record from iStartIndex to the end of
-    /// the list, skipping other types rather than stopping at them. Nothing is drawn if the record
-    /// at iStartIndex is another type.
+    /// Draws a property tag for every SoilPropertiesInStrata record from iStartIndex, stopping at
+    /// the first record of another type, so each boring draws only its own tags. Nothing is drawn
+    /// if the record at iStartIndex is another type.
     /// </summary>
     private static void SoilPropertiesBox(ArrayList alRecords, int iStartIndex)
         {
@@ -1403,7 +1425,7 @@ namespace ZalroTec
             for ( int iListCtr = iStartIndex; iListCtr < alRecords.Count; iListCtr++ )
             {
                 if (DataFileParser.DrawingOperation.SoilPropertiesInStrata != GetRecordType(alRecords, iListCtr))
-                    continue;
+                    break;
                 g_iCurrentRecord = iListCtr;
                 g_sCurrentOperation = DataFileParser.DrawingOperation.SoilPropertiesInStrata.ToString();
                 double[] dX = new double[4];
@@ -1499,7 +1521,7 @@ namespace ZalroTec
                 {
                     strSoilText = "SL";
                 }
-                else if (dX[1] > 110 && dY[1] > 36)
+                else if (dX[1] >= 110 && dY[1] > 36)
                 {
                     strSoilText = "RIPRAP";
                 }
@@ -1826,6 +1848,7 @@ namespace ZalroTec
                 g_dLastX = 0.0;
                 g_dOriginY = 0.0;
                 g_dOriginX = 0.0;
+                g_linePtArray.Clear();
                 // UOR 1000 feeds the unit scale in WriteElement.
                 UOR = 1000.0;
                 COLOR = -1;
@@ -2446,6 +2469,8 @@ namespace ZalroTec
                     }
                     
                 }
+                // The last queued line is written before the save.
+                BuildLineFromList();
                 string sOutputFile = sOutputDGNFile;
                 controlDgn.SaveAs(sOutputFile, true, MsdDesignFileFormat.msdDesignFileFormatV8);
 

@@ -385,9 +385,9 @@ namespace ZalroTec
             string sOutputFolder = GetSetting("OutputFolder");
 
             // check command line args
-            for (int i = 0; i < sArgs.Length; i++)
+            // The last argument can only be a flag's value, so a flag given last is ignored.
+            for (int i = 0; i < sArgs.Length - 1; i++)
             {
-                // A flag given as the last argument makes sArgs[++i] read past the end and throw.
                 if (sArgs[i].ToLower() == "-i")
                 {
                     sDataFile = sArgs[++i];

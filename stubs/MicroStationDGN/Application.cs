@@ -158,6 +158,7 @@ namespace MicroStationDGN
             CellElement elm = new CellElement();
             elm.m_alPoints.Add(ptOrigin);
             elm.m_sName = sCellName;
+            elm.m_matRotation = matRotation;
             return elm;
         }
     }

@@ -147,6 +147,7 @@ namespace MicroStationDGN
     public class CellElement : Element
     {
         internal string m_sName;
+        internal Matrix3d m_matRotation;
 
         protected override string Kind
         {
@@ -155,7 +156,7 @@ namespace MicroStationDGN
 
         protected override string Details()
         {
-            return " name=" + m_sName;
+            return " name=" + m_sName + " angle=" + Number(m_matRotation.AngleDegrees());
         }
     }
 
