@@ -1969,7 +1969,7 @@ namespace ZalroTec
                     switch (iOp)
                     {
                         
-                        case var @case when DataFileParser.DrawingOperation.Profiles == @case: 
+                        case DataFileParser.DrawingOperation.Profiles:
                             {
                                 GetArraysFromRecord(alRecords, iCtr, ref dX, ref dY, ref iPen, 4);
                                 for (int iCtX = 0; iCtX < 4; iCtX++)
@@ -1992,7 +1992,7 @@ namespace ZalroTec
                                 break;
                             }
                        
-                        case var case1 when DataFileParser.DrawingOperation.Border == case1: 
+                        case DataFileParser.DrawingOperation.Border:
                             {
                                 GetArraysFromRecord(alRecords, iCtr, ref dX, ref dY, ref iPen, 4);
 
@@ -2020,7 +2020,7 @@ namespace ZalroTec
                                 break;
                             }
 
-                        case var case2 when DataFileParser.DrawingOperation.PhreaticSurface == case2: 
+                        case DataFileParser.DrawingOperation.PhreaticSurface:
                             {
                                  GetArraysFromRecord(alRecords, iCtr, ref dX, ref dY, ref iPen, 4);
                                 for (int iCtX = 0; iCtX < 4; iCtX++)
@@ -2035,7 +2035,7 @@ namespace ZalroTec
                                 break;
                             }
 
-                        case var case3 when DataFileParser.DrawingOperation.GeneralNotesAndLocation == case3  :
+                        case DataFileParser.DrawingOperation.GeneralNotesAndLocation:
 
                             LEVEL = 22;
                             GetArraysFromRecord(alRecords, iCtr, ref dX, ref dY, ref iPen, 4);
@@ -2060,7 +2060,7 @@ namespace ZalroTec
                             break;
 
                         
-                        case var case4 when DataFileParser.DrawingOperation.HorizontalScale == case4 :
+                        case DataFileParser.DrawingOperation.HorizontalScale:
                             {
                                 LEVEL = 5;
                                 WEIGHT = 2;
@@ -2130,7 +2130,7 @@ namespace ZalroTec
                             }
 
                         
-                        case var case5 when DataFileParser.DrawingOperation.RightVerticalScale == case5: 
+                        case DataFileParser.DrawingOperation.RightVerticalScale:
                             {
                                 GetArraysFromRecord(alRecords, iCtr, ref dX, ref dY, ref iPen, 4);
                                 
@@ -2160,7 +2160,7 @@ namespace ZalroTec
                                 break;
                             }
 
-                        case var case6 when DataFileParser.DrawingOperation.LeftVerticalScale == case6: 
+                        case DataFileParser.DrawingOperation.LeftVerticalScale:
                             {
                                 GetArraysFromRecord(alRecords, iCtr, ref dX, ref dY, ref iPen, 4);
                                 WEIGHT = 2;
@@ -2187,7 +2187,7 @@ namespace ZalroTec
                             }
 
                         
-                        case var case7 when DataFileParser.DrawingOperation.LocationOfDataBoxAndData == case7 :
+                        case DataFileParser.DrawingOperation.LocationOfDataBoxAndData:
                             {                               
                                 GetArraysFromRecord(alRecords, iCtr, ref dX, ref dY, ref iPen, 4);
                                 DataBox(dX[0], dY[0]);
@@ -2202,7 +2202,7 @@ namespace ZalroTec
                             }
 
                         
-                        case var case8 when DataFileParser.DrawingOperation.WedgeData == case8: 
+                        case DataFileParser.DrawingOperation.WedgeData:
                             {
                                 GetArraysFromRecord(alRecords, iCtr, ref dX, ref dY, ref iPen, 4);
                                 if (DataFileParser.DrawingOperation.WedgeDataLine == GetRecordType(alRecords, iCtr + 1))
@@ -2322,7 +2322,7 @@ namespace ZalroTec
                             }
 
                         
-                        case var case9 when DataFileParser.DrawingOperation.WedgesAndCircles == case9: 
+                        case DataFileParser.DrawingOperation.WedgesAndCircles:
                             {
                                
                                 int iPointerO = iCtr;
@@ -2405,7 +2405,7 @@ namespace ZalroTec
 
                         
                         
-                        case var case10 when DataFileParser.DrawingOperation.BoringLogLocationAndPlotVertical == case10 :
+                        case DataFileParser.DrawingOperation.BoringLogLocationAndPlotVertical:
                             {
                                
                                 GetArraysFromRecord(alRecords, iCtr, ref dX, ref dY, ref iPen, 4);
@@ -2422,21 +2422,21 @@ namespace ZalroTec
                             }
 
                         
-                        case var case11 when DataFileParser.DrawingOperation.StandardNotes== case11 :
+                        case DataFileParser.DrawingOperation.StandardNotes:
                             {
                                 GetArraysFromRecord(alRecords, iCtr, ref dX, ref dY, ref iPen, 4);
                                 Notes(dX[0], dY[0], 3);
                                 break;
                             }
                         
-                        case var case12 when DataFileParser.DrawingOperation.GeneralNotes == case12 :
+                        case DataFileParser.DrawingOperation.GeneralNotes:
                             {
                                 GetArraysFromRecord(alRecords, iCtr, ref dX, ref dY, ref iPen, 4);
                                 Notes(dX[0], dY[0], 5);
                                 break;
                             }
                         
-                        case var case13 when DataFileParser.DrawingOperation.CrossOverPoints == case13:
+                        case DataFileParser.DrawingOperation.CrossOverPoints:
                             {
                                  GetArraysFromRecord(alRecords, iCtr, ref dX, ref dY, ref iPen, 4);
                                 double dSIGN = (double)iPen[0];
@@ -2448,7 +2448,7 @@ namespace ZalroTec
                                 break;
                             }
                         
-                        case var case14 when DataFileParser.DrawingOperation.Arrowheads == case14: 
+                        case DataFileParser.DrawingOperation.Arrowheads:
                             {
                                
                                 GetArraysFromRecord(alRecords, iCtr, ref dX, ref dY, ref iPen, 4);
@@ -2457,7 +2457,7 @@ namespace ZalroTec
                                 break;
                             }
                         
-                        case var case16 when DataFileParser.DrawingOperation.SoilPropertiesTable == case16: 
+                        case DataFileParser.DrawingOperation.SoilPropertiesTable:
                             {
                                 double dX5 = GetDoubleFromRecord(alRecords, iCtr, 3);
 
