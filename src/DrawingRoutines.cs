@@ -125,7 +125,7 @@ namespace ZalroTec
             return Program.MSApp.Matrix3dFromAxisAndRotationAngle(2, dRadians);
         }
 
-        private static MicroStationDGN.Matrix3d IdentitryMatrix()
+        private static MicroStationDGN.Matrix3d IdentityMatrix()
         {
             return Program.MSApp.Matrix3dIdentity();
         }
@@ -420,7 +420,7 @@ namespace ZalroTec
         {
             Point3d pt3 = PointXY((dX + g_dOriginX), ((dY + g_dOriginY) - dRadius));
 
-            Matrix3d identMat = IdentitryMatrix();
+            Matrix3d identMat = IdentityMatrix();
             EllipseElement olEll = Program.MSApp.CreateEllipseElement2(null, ref pt3, dRadius, dRadius, ref identMat,
                 MicroStationDGN.MsdFillMode.msdFillModeNotFilled);
             olEll.Color = 3;
@@ -1856,8 +1856,8 @@ namespace ZalroTec
                 LEVEL = 4;
 
                 int iBorderCtr = 0;
-                double rYMax = -99999;
-                // rYMax and rXMin track the largest and smallest X drawn by profile lines; the
+                double rXMax = -99999;
+                // rXMax and rXMin track the largest and smallest X drawn by profile lines; the
                 // horizontal scale uses them to trim its ends.
                 double rXMin = 99999;
 
@@ -1984,7 +1984,7 @@ namespace ZalroTec
                                         // extent.
                                         if (dX[iCtX] < 9998)
                                         {
-                                            rYMax = Math.Max(rYMax, dX[iCtX]);
+                                            rXMax = Math.Max(rXMax, dX[iCtX]);
                                             rXMin = Math.Min(rXMin, dX[iCtX]);
                                         }
                                     }
@@ -2070,7 +2070,7 @@ namespace ZalroTec
                                 WriteText(middleArray, dY[0] + 0.5, 0.128, "DISTANCE IN FEET", 0.0, false);
                                 // Axis ends are pulled in by one unit when they extend a full unit
                                 // or more beyond the profile extent.
-                                if (dX[1] > rYMax && dX[1] - rYMax >= 1)
+                                if (dX[1] > rXMax && dX[1] - rXMax >= 1)
                                 {
                                     Move(dX[1] - 1, dY[1]);                    
                                 }
@@ -2098,23 +2098,23 @@ namespace ZalroTec
                                 // One tick per drawing unit from dX[0] to the right edge of the
                                 // profiles. Labels step by rHorizontalInc, decreasing when
                                 // iDisplayUnits is 1 or more.
-                                for (double iITEM = dX[0]; iITEM < rYMax + 1 ; iITEM++)
+                                for (double rTickX = dX[0]; rTickX < rXMax + 1 ; rTickX++)
                                 {
                                     if (!bAdjusted)
                                     {
                                         LEVEL = 5;
-                                        Move( iITEM, dY[0] - 0.25);
-                                        WriteSolidLine(iITEM, dY[0]);
+                                        Move( rTickX, dY[0] - 0.25);
+                                        WriteSolidLine(rTickX, dY[0]);
                                         LEVEL = 3;
 
                                         // Label offsets differ for positive, zero and negative
                                         // values to allow for the minus sign.
                                         if (middleArray > 0)
-                                            WriteInteger(iITEM - 0.125,  dY[0] + 0.14, 0.154, ((int)middleArray), 0.0);
+                                            WriteInteger(rTickX - 0.125,  dY[0] + 0.14, 0.154, ((int)middleArray), 0.0);
                                         else if (middleArray == 0)
-                                            WriteInteger(iITEM - 0.06, dY[0] + 0.14, 0.154, ((int)middleArray), 0.0);
+                                            WriteInteger(rTickX - 0.06, dY[0] + 0.14, 0.154, ((int)middleArray), 0.0);
                                         else
-                                            WriteInteger(iITEM - 0.27, dY[0] + 0.14, 0.154, ((int)middleArray), 0.0);
+                                            WriteInteger(rTickX - 0.27, dY[0] + 0.14, 0.154, ((int)middleArray), 0.0);
                                     }
                                     bAdjusted = false;
                                     if (iDisplayUnits >= 1)
@@ -2325,7 +2325,7 @@ namespace ZalroTec
                         case DataFileParser.DrawingOperation.WedgesAndCircles:
                             {
                                
-                                int iPointerO = iCtr;
+                                int iFirstRecord = iCtr;
                                 double rX3 = 0.0;
                                 double rY3 = 0.0;
                                 int iTestZero = 0;
@@ -2337,7 +2337,7 @@ namespace ZalroTec
                                     
                                     GetArraysFromRecord(alRecords, iCtr, ref dX, ref dY, ref iPen, 4);
                                     LEVEL = 8;
-                                    if (iPointerO == iCtr)
+                                    if (iFirstRecord == iCtr)
                                     {
                                         Move(dX[0], dY[0]);
                                     }
