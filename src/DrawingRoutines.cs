@@ -89,9 +89,7 @@ namespace ZalroTec
         /// <returns>Point with origin applied</returns>
         private static MicroStationDGN.Point3d PointXYPlusOrg(double dx, double dy)
         {
-            MicroStationDGN.Point3d pt = (DrawingRoutines.PointXY(dx + g_dOriginX, dy +
-                g_dOriginY));
-            return pt;
+            return PointXY(dx + g_dOriginX, dy + g_dOriginY);
         }  // end PointXYPlusOrg
 
         private static MicroStationDGN.Point3d LastXY()
@@ -228,7 +226,7 @@ namespace ZalroTec
             {
                 elm.Transform(ref tfm);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 
             }
@@ -239,7 +237,7 @@ namespace ZalroTec
             {
                 g_ActiveModelRef.AddElement(elm);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 
             } 
@@ -303,7 +301,7 @@ namespace ZalroTec
                 // Create a MicroStation Line Element containing  our accumulated points.
                 //Add element to model in active model reference
                 Array vPtArray = g_linePtArray.ToArray();
-                LineElement lineElm = (LineElement)Program.MSApp.CreateLineElement1(null, ref vPtArray);
+                LineElement lineElm = Program.MSApp.CreateLineElement1(null, ref vPtArray);
                 g_linePtArray.Clear();
                 if (g_iLastPen == (int)PenOp.DrawDashed25)
                 {
@@ -553,7 +551,7 @@ namespace ZalroTec
                             olete.TextStyle.Font = Program.MSApp.ActiveDesignFile.Fonts.Find(
                                 MicroStationDGN.MsdFontType.msdFontTypeMicroStation, "font026", pFont);
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                         }
                     }
@@ -1151,7 +1149,6 @@ namespace ZalroTec
                 rY = rY - 0.1;
                 DrawingRoutines.LEVEL = 13;
                 double rTestValue = 0.0;
-                rTestValue = 0.0;
                 // Vertical rules go in pairs one unit apart across the full width. For a single
                 // boring only the first pair is drawn in full, leaving the wider two-unit columns
                 // open.
@@ -1296,7 +1293,7 @@ namespace ZalroTec
                     WriteText(rBXX + 0.5, rBYY, 0.128, strSoilType, 0, false);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -1915,7 +1912,7 @@ namespace ZalroTec
                     Program.MSApp.Visible = false;
                     controlDgn = Program.MSApp.OpenDesignFile(strOutputFile, false, MsdV7Action.msdV7ActionAskUser);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     // Possible that UstnCtl is not running, try starting an new instance 
                     Program.KillUstn();
@@ -1960,7 +1957,7 @@ namespace ZalroTec
                     if (bgw != null)
                     {
                         // Percent done, e.g. record 50 of 200 reports 25.
-                        bgw.ReportProgress((int)((double)g_iCurrentRecord / (double)alRecords.Count * 100), "FileProgress");
+                        bgw.ReportProgress((int)((double)g_iCurrentRecord / alRecords.Count * 100), "FileProgress");
                     }
                     double[] dX = new double[4];
                     double[] dY = new double[4];
@@ -2471,11 +2468,10 @@ namespace ZalroTec
                 }
                 // The last queued line is written before the save.
                 BuildLineFromList();
-                string sOutputFile = sOutputDGNFile;
-                controlDgn.SaveAs(sOutputFile, true, MsdDesignFileFormat.msdDesignFileFormatV8);
+                controlDgn.SaveAs(sOutputDGNFile, true, MsdDesignFileFormat.msdDesignFileFormatV8);
 
 
-                Program.UpdateOutput(string.Format("Wrote file {0}", sOutputFile));
+                Program.UpdateOutput(string.Format("Wrote file {0}", sOutputDGNFile));
                 Program.MSApp.DetachCellLibrary();
                 Program.UpdateOutput(string.Format("Processing time {0:F0} seconds", (System.DateTime.Now - dtStartTime).TotalSeconds));
 
@@ -2485,9 +2481,9 @@ namespace ZalroTec
                 controlDgn.Close();
                 controlDgn = null;
                 // All three timestamps are reset to now.
-                File.SetLastWriteTime(sOutputFile, System.DateTime.Now);
-                File.SetLastAccessTime(sOutputFile, System.DateTime.Now);
-                File.SetCreationTime(sOutputFile, System.DateTime.Now);
+                File.SetLastWriteTime(sOutputDGNFile, System.DateTime.Now);
+                File.SetLastAccessTime(sOutputDGNFile, System.DateTime.Now);
+                File.SetCreationTime(sOutputDGNFile, System.DateTime.Now);
             } 
             catch (Exception ex)
             {

@@ -245,7 +245,7 @@ namespace ZalroTec
                 MSAppConClass = new ApplicationObjectConnectorClass();
                 // The application object is replaced by the one the connector returns, so the
                 // instance created just above is dropped.
-                MSApp = (MicroStationDGN.ApplicationClass)MSAppConClass.Application;
+                MSApp = MSAppConClass.Application;
                 Ms_Pid_two = MSApp.ProcessID;
 
                 foreach (string sFile in alFiles)
