@@ -1867,11 +1867,11 @@ namespace ZalroTec
                 double rXScale = GetDoubleFromRecord(alRecords, 0, 3);
                 double rHScale = GetDoubleFromRecord(alRecords, 0, 4);
                 double rHorizontalOffset = GetDoubleFromRecord(alRecords, 0, 5);
-                // 'Percent Increase
+                // Percent increase
                 double rPercentIncrease = GetDoubleFromRecord(alRecords, 0, 6);
-                //'Steady Surcharge
+                // Steady surcharge
                 double rSteadySurcharge = GetDoubleFromRecord(alRecords, 0, 7);
-                //'Non Steady Surcharge
+                // Non-steady surcharge
                 double rNonSteadySurcharge = GetDoubleFromRecord(alRecords, 0, 8);
                 double rVertInt = GetDoubleFromRecord(alRecords, 0, 9);
                 double rHorizontalInc = GetDoubleFromRecord(alRecords, 0, 10);
@@ -1975,7 +1975,7 @@ namespace ZalroTec
                                     WEIGHT = 2;
                                     WriteLineOrMove(dX[iCtX], dY[iCtX], iPen[iCtX]);
 
-                                    if (iPen[iCtX] == 2 || iPen[iCtX] == 25)
+                                    if (iPen[iCtX] == (int)PenOp.DrawSolid2 || iPen[iCtX] == (int)PenOp.DrawDashed25)
                                     {
                                         // Skip markers (9998 and above) are left out of the
                                         // extent.
@@ -1996,7 +1996,7 @@ namespace ZalroTec
                                 for (int iCtX = 0; iCtX < 4; iCtX++)
                                 {
                                     LEVEL = 4;
-                                    if (iPen[iCtX] == 3)
+                                    if (iPen[iCtX] == (int)PenOp.Move3)
                                     {
                                         iBorderCtr = iBorderCtr + 1;
                                     }
@@ -2026,7 +2026,7 @@ namespace ZalroTec
                                     WEIGHT = 2;
                                     // Any pen other than 3 is drawn dashed, putting the water
                                     // surface on the cue-line style.
-                                    WriteLineOrMove(dX[iCtX], dY[iCtX], iPen[iCtX] == 3? (int)PenOp.Move3 : (int)PenOp.DrawDashed25);
+                                    WriteLineOrMove(dX[iCtX], dY[iCtX], iPen[iCtX] == (int)PenOp.Move3 ? (int)PenOp.Move3 : (int)PenOp.DrawDashed25);
 
                                 }
                                 break;
